@@ -720,6 +720,7 @@ namespace NetworkTechSystems.Forms
                         mEpReader.ReadBufferSize = (int)buf.Length;
                         mEpReader.DataReceived += (OnRxEndPointData);
                         mEpReader.DataReceivedEnabled = true;
+                        USBStart();
                         
                         PictureBoxLED16x16.IBitmapLED pIBitmapLED = new PictureBoxLEDS.PictureBoxLED(this, pBusb, LEDimages);
                         pIBitmapLED.LedOn();                        
@@ -917,7 +918,7 @@ namespace NetworkTechSystems.Forms
                                     }
                                     if (k1 >= 60)
                                     {
-                                        str2 = (k1 / 60).ToString();
+                                        str2 = (k1 / 60 % 60).ToString();
                                         if (str2.Length == 1)
                                         {
                                             str2 = "0" + str2;
@@ -1088,7 +1089,7 @@ namespace NetworkTechSystems.Forms
                                 }
                                 if (k1 >= 60)
                                 {
-                                    str2 = (k1 / 60).ToString();
+                                    str2 = (k1 / 60 % 60).ToString();
                                     if (str2.Length == 1)
                                     {
                                         str2 = "0" + str2;
