@@ -79,7 +79,7 @@ namespace NetworkTechSystems.Forms
             this.MinimizeBox = false;
             this.Name = "fAbout";
             this.ShowInTaskbar = false;
-            this.StartPosition = System.Windows.Forms.FormStartPosition.CenterParent;
+            this.StartPosition = System.Windows.Forms.FormStartPosition.CenterScreen;
             this.Text = "About";
             this.ResumeLayout(false);
             this.PerformLayout();

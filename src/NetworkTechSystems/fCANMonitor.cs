@@ -84,7 +84,6 @@ namespace NetworkTechSystems.Forms
             // 
             this.dataGridView1.AllowUserToAddRows = false;
             this.dataGridView1.AllowUserToDeleteRows = false;
-            this.dataGridView1.AutoSizeColumnsMode = System.Windows.Forms.DataGridViewAutoSizeColumnsMode.AllCells;
             this.dataGridView1.BackgroundColor = System.Drawing.SystemColors.Window;
             this.dataGridView1.Dock = System.Windows.Forms.DockStyle.Fill;
             this.dataGridView1.Location = new System.Drawing.Point(0, 24);
@@ -107,6 +106,7 @@ namespace NetworkTechSystems.Forms
             // 
             // toolStripStatusLabel1
             // 
+            this.toolStripStatusLabel1.Font = new System.Drawing.Font("Courier New", 9F, System.Drawing.FontStyle.Regular, System.Drawing.GraphicsUnit.Point, ((byte)(0)));
             this.toolStripStatusLabel1.Name = "toolStripStatusLabel1";
             this.toolStripStatusLabel1.Size = new System.Drawing.Size(200, 19);
             this.toolStripStatusLabel1.Text = "CAN Baud Rate: unknown";
@@ -165,6 +165,7 @@ namespace NetworkTechSystems.Forms
                     dt.ImportRow(fmain.dtcan.Rows[i]);
                 }
                 dataGridView1.DataSource = dt;
+                dataGridView1.AutoResizeColumns();
             }
         }
 

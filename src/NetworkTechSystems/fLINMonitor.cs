@@ -74,7 +74,6 @@ namespace NetworkTechSystems.Forms
             // 
             this.dataGridView1.AllowUserToAddRows = false;
             this.dataGridView1.AllowUserToDeleteRows = false;
-            this.dataGridView1.AutoSizeColumnsMode = System.Windows.Forms.DataGridViewAutoSizeColumnsMode.AllCells;
             this.dataGridView1.BackgroundColor = System.Drawing.SystemColors.Window;
             this.dataGridView1.Dock = System.Windows.Forms.DockStyle.Fill;
             this.dataGridView1.Location = new System.Drawing.Point(0, 24);
@@ -97,6 +96,7 @@ namespace NetworkTechSystems.Forms
             // 
             // toolStripStatusLabel1
             // 
+            this.toolStripStatusLabel1.Font = new System.Drawing.Font("Courier New", 9F, System.Drawing.FontStyle.Regular, System.Drawing.GraphicsUnit.Point, ((byte)(0)));
             this.toolStripStatusLabel1.Name = "toolStripStatusLabel1";
             this.toolStripStatusLabel1.Size = new System.Drawing.Size(200, 19);
             this.toolStripStatusLabel1.Text = "LIN Baud Rate: unknown";
@@ -155,6 +155,7 @@ namespace NetworkTechSystems.Forms
                     dt.ImportRow(fmain.dtlin.Rows[i]);
                 }
                 dataGridView1.DataSource = dt;
+                dataGridView1.AutoResizeColumns();
             }
         }
 
