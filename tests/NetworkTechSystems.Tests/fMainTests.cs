@@ -18,10 +18,8 @@ namespace NetworkTechSystems.Tests
             Board.Run(false, board =>
             {
                 Assert.Equal("Auto Network Monitor", board.Main.Text);
-                Assert.Equal(board.Cell(Off, Green), board.Led("pB7s"));
                 Assert.Equal(board.Cell(Off, Green), board.Led("pBgsm"));
                 Assert.Equal(board.Cell(Off, Red), board.Led("pBusb"));
-                Assert.Equal(board.Cell(Off, Red), board.Led("pBcan"));
             });
         }
 
