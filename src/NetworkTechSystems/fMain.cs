@@ -683,8 +683,8 @@ namespace NetworkTechSystems.Forms
 
             try
             {
-                MyUsbDevice = UsbDevice.OpenUsbDevice(MyUsbFinder);
-                if (MyUsbDevice == null)
+                UsbDevice usbDevice = UsbDevice.OpenUsbDevice(MyUsbFinder);
+                if (usbDevice == null)
                 {
                     if (bUSBAttach)
                     {
@@ -699,6 +699,10 @@ namespace NetworkTechSystems.Forms
                         pIBitmapLED_flin.LedOff();
                         PictureBoxLED16x16.IBitmapLED pIBitmapLED = new PictureBoxLEDS.PictureBoxLED(this, pBusb, LEDimages);
                         pIBitmapLED.LedOff();
+
+                        mEpReader.DataReceivedEnabled = false;
+                        mEpReader.DataReceived -= (OnRxEndPointData);
+                        MyUsbDevice.Close();
                     }
                 }
                 else
@@ -706,6 +710,7 @@ namespace NetworkTechSystems.Forms
                     if (bUSBAttach == false)
                     {
                         bUSBAttach = true;
+                        MyUsbDevice = usbDevice;
 
                         // Select config #1
                         MyUsbDevice.SetConfiguration(1);
@@ -725,6 +730,8 @@ namespace NetworkTechSystems.Forms
                         PictureBoxLED16x16.IBitmapLED pIBitmapLED = new PictureBoxLEDS.PictureBoxLED(this, pBusb, LEDimages);
                         pIBitmapLED.LedOn();                        
                     }
+                    else
+                        usbDevice.Close();
                 }
 
                 if (bUSBAttach && Global.bTranADatatoPIC)

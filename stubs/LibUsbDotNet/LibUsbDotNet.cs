@@ -2,7 +2,8 @@
 // Only what fMain calls. The board is the file named by the environment variable
 // USB_STANDIN_DEVICE: it is plugged in while that file exists. Endpoint 1 reads the file's
 // 64-byte reports, from its start and following it as it grows; what is written to
-// endpoint 1 is appended to "<that path>.out".
+// endpoint 1 is appended to "<that path>.out". An open device holds the file open, as a
+// device handle, until it is closed.
 using System;
 using System.IO;
 using System.Threading;
@@ -58,11 +59,13 @@ namespace LibUsbDotNet
     {
         internal const int ReportSize = 64;
         internal readonly string Path;
+        readonly FileStream handle;
         volatile bool closed;
 
         UsbDevice(string path)
         {
             Path = path;
+            handle = new FileStream(path, FileMode.Open, FileAccess.Read, FileShare.ReadWrite | FileShare.Delete);
         }
 
         internal bool IsOpen
@@ -73,9 +76,16 @@ namespace LibUsbDotNet
         public static UsbDevice OpenUsbDevice(UsbDeviceFinder finder)
         {
             string path = Environment.GetEnvironmentVariable("USB_STANDIN_DEVICE");
-            if (string.IsNullOrEmpty(path) || !File.Exists(path))
+            if (string.IsNullOrEmpty(path))
                 return null;
-            return new UsbDevice(path);
+            try
+            {
+                return new UsbDevice(path);
+            }
+            catch (IOException)
+            {
+                return null;
+            }
         }
 
         public void SetConfiguration(byte config)
@@ -95,6 +105,7 @@ namespace LibUsbDotNet
         public void Close()
         {
             closed = true;
+            handle.Dispose();
         }
     }
 

@@ -5,6 +5,8 @@ using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Runtime.ExceptionServices;
+using System.Runtime.InteropServices;
+using System.Text;
 using System.Threading;
 using System.Windows.Forms;
 
@@ -76,6 +78,20 @@ namespace NetworkTechSystems.Tests
             }
         }
 
+        // How many handles on the board's file this process holds open, as /proc lists them.
+        public int Handles()
+        {
+            byte[] link = new byte[4096];
+            return Directory.GetFiles("/proc/self/fd").Count(fd =>
+            {
+                int length = readlink(fd, link, link.Length);
+                return length > 0 && Encoding.UTF8.GetString(link, 0, length).Replace(" (deleted)", "").EndsWith(System.IO.Path.GetFileName(Path));
+            });
+        }
+
+        [DllImport("libc")]
+        static extern int readlink(string path, byte[] buffer, int size);
+
         public T Field<T>(string name)
         {
             return (T)typeof(fMain).GetField(name, BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance).GetValue(Main);
@@ -135,6 +151,12 @@ namespace NetworkTechSystems.Tests
             timer.Dispose();
             Assert.NotNull(texts);
             return texts;
+        }
+
+        public static void Wait(int milliseconds)
+        {
+            Stopwatch watch = Stopwatch.StartNew();
+            Pump(() => watch.ElapsedMilliseconds > milliseconds);
         }
 
         public static void Pump(Func<bool> until)

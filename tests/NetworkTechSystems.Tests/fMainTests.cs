@@ -33,9 +33,13 @@ namespace NetworkTechSystems.Tests
                 fCANMonitor fcan = board.Monitor<fCANMonitor>("fcan", board.Main.cANMonitorToolStripMenuItem);
                 Assert.Equal(board.Cell(On, Red), board.Led("pBcan"));
                 Assert.Equal(start, File.ReadAllBytes(board.Path + ".out"));
+                // the device and its reader hold the board open; looking for it every 200 ms opens no more
+                Board.Wait(1000);
+                Assert.Equal(2, board.Handles());
 
                 board.Unplug();
                 Board.Pump(() => board.Led("pBusb") == board.Cell(Off, Red));
+                Board.Pump(() => board.Handles() == 0);
                 Assert.False(fcan.Visible);
                 Assert.False(board.Main.cANMonitorToolStripMenuItem.Checked);
                 Assert.Equal(board.Cell(Off, Red), board.Led("pBcan"));
