@@ -153,12 +153,6 @@ namespace NetworkTechSystems.Tests
             return texts;
         }
 
-        public static void Wait(int milliseconds)
-        {
-            Stopwatch watch = Stopwatch.StartNew();
-            Pump(() => watch.ElapsedMilliseconds > milliseconds);
-        }
-
         public static void Pump(Func<bool> until)
         {
             Stopwatch watch = Stopwatch.StartNew();

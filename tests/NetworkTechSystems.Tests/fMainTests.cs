@@ -1,3 +1,4 @@
+using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Text;
@@ -34,7 +35,8 @@ namespace NetworkTechSystems.Tests
                 Assert.Equal(board.Cell(On, Red), board.Led("pBcan"));
                 Assert.Equal(start, File.ReadAllBytes(board.Path + ".out"));
                 // the device and its reader hold the board open; looking for it every 200 ms opens no more
-                Board.Wait(1000);
+                Stopwatch watch = Stopwatch.StartNew();
+                Board.Pump(() => watch.ElapsedMilliseconds > 1000);
                 Assert.Equal(2, board.Handles());
 
                 board.Unplug();
