@@ -866,7 +866,6 @@ namespace NetworkTechSystems.Forms
         {
             byte[] buf = new byte[64];                       
             int j = 0;
-            string[] nMute = new string[3];
  
             if ((fcan.startToolStripMenuItem.Checked == true) || (flin.startToolStripMenuItem.Checked == true))
             {
@@ -976,12 +975,10 @@ namespace NetworkTechSystems.Forms
 
                                     #endregion
 
-                                    nMute[k] = ts.ToString();
-
                                     #region get monitor value                                        
                                     drcan = dtcan.NewRow();
                                     drcan["LineNo"] = canRecFrames.ToString();
-                                    drcan["TimeStamp"] = nMute[k];
+                                    drcan["TimeStamp"] = ts;
                                     drcan["Channel"] = "CH#A";
                                     drcan["FrameId"] = data;
                                     //RxTx-DCLL-Protocol                        
