@@ -940,30 +940,30 @@ namespace NetworkTechSystems.Forms
                                     }
                                     ts = str1 + ":" + str2 + ":" + str3 + "." + str4;
                                     #endregion
-                                    #region  Format Msg Type
-                                    int msgType;
+                                    #region  Format Frame Id
+                                    int idIndex;
                                     if (k == 0)
                                     {
-                                        msgType = 1 * 4 + 0;
+                                        idIndex = 1 * 4 + 0;
                                     }
                                     else if (k == 1)
                                     {
-                                        msgType = 5 * 4 + 1;
+                                        idIndex = 5 * 4 + 1;
                                     }
                                     else//k=2
                                     {
-                                        msgType = 9 * 4 + 2;
+                                        idIndex = 9 * 4 + 2;
                                     }
-                                    data = buf[msgType];
+                                    data = buf[idIndex];
                                     data = data << 24;
-                                    msgType++;
-                                    temp = buf[msgType];
+                                    idIndex++;
+                                    temp = buf[idIndex];
                                     data = data | (temp << 16);
-                                    msgType++;
-                                    temp = buf[msgType];
+                                    idIndex++;
+                                    temp = buf[idIndex];
                                     data = data | (temp << 8);
-                                    msgType++;
-                                    temp = buf[msgType];
+                                    idIndex++;
+                                    temp = buf[idIndex];
                                     data = data | temp;
 
                                     if (data < 0) break;
