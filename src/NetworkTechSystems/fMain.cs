@@ -1054,7 +1054,7 @@ namespace NetworkTechSystems.Forms
                         // when startToolStripMenuItem is checked,capture lin message
                         if (flin.startToolStripMenuItem.Checked == true)
                         {
-                            int nTemp = 0;
+                            int nNoResponse = 0;
                             
                             //if display "-- -- -- -- -- -- -- --";
                             if (buf[55] != 0)
@@ -1117,7 +1117,7 @@ namespace NetworkTechSystems.Forms
                                 if (buf[55] == 0x01)
                                 {
                                     drlin["FrameId"] = buf[56];
-                                    nTemp = 1;
+                                    nNoResponse = 1;
                                     buf[55] = buf[56];
 
                                 }
@@ -1140,7 +1140,7 @@ namespace NetworkTechSystems.Forms
                                 drlin["DLC"] = Linfinal_DLC;
                                 string LIN_rxDataSTR = null;
 
-                                if (nTemp == 0)
+                                if (nNoResponse == 0)
                                 {
                                     for (int LIN_i = 0; LIN_i < Linfinal_DLC; LIN_i++)
                                     {
