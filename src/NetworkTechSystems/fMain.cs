@@ -1298,8 +1298,8 @@ namespace NetworkTechSystems.Forms
         {
             if (flin.startToolStripMenuItem.Checked == true)
             {
-                PictureBoxLED16x16.IBitmapLED pMatrixLEDOnRight_FCANCH = new PictureBoxLEDS.PictureBoxLED(this, pBlin, LEDimages);
-                pMatrixLEDOnRight_FCANCH.LedOff();
+                PictureBoxLED16x16.IBitmapLED pMatrixLEDOnRight_FLINCH = new PictureBoxLEDS.PictureBoxLED(this, pBlin, LEDimages);
+                pMatrixLEDOnRight_FLINCH.LedOff();
             }
         }
         private void USBStart()
