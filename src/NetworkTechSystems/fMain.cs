@@ -722,7 +722,7 @@ namespace NetworkTechSystems.Forms
                         mEpWriter = MyUsbDevice.OpenEndpointWriter(WriteEndpointID.Ep01);
 
                         byte[] buf = new byte[4096];
-                        mEpReader.ReadBufferSize = (int)buf.Length;
+                        mEpReader.ReadBufferSize = buf.Length;
                         mEpReader.DataReceived += (OnRxEndPointData);
                         mEpReader.DataReceivedEnabled = true;
                         USBStart();
@@ -1001,7 +1001,7 @@ namespace NetworkTechSystems.Forms
                                     int CAN_Data1 = offset + k * 17 + 1;
 
                                     string CAN_rxDataSTR = null;
-                                    for (int CAN_i = 0; CAN_i < Convert.ToInt32(CAN_DLC); CAN_i++)
+                                    for (int CAN_i = 0; CAN_i < CAN_DLC; CAN_i++)
                                     {
                                         string th = null;
                                         int int_Data = Convert.ToInt32(buf[CAN_Data1 + CAN_i]);
@@ -1010,7 +1010,7 @@ namespace NetworkTechSystems.Forms
                                         {
                                             th = "0" + th;
                                         }
-                                        if (CAN_i != (Convert.ToInt32(CAN_DLC) - 1))
+                                        if (CAN_i != (CAN_DLC - 1))
                                         { CAN_rxDataSTR = CAN_rxDataSTR + th + " "; }
                                         else
                                         { CAN_rxDataSTR += th; }
@@ -1151,7 +1151,7 @@ namespace NetworkTechSystems.Forms
                                         {
                                             th = "0" + th;
                                         }
-                                        if (LIN_i != (Convert.ToInt32(Linfinal_DLC) - 1))
+                                        if (LIN_i != (Linfinal_DLC - 1))
                                         { LIN_rxDataSTR = LIN_rxDataSTR + th + " "; }
                                         else
                                         { LIN_rxDataSTR += th; }
