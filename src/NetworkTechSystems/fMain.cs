@@ -721,8 +721,7 @@ namespace NetworkTechSystems.Forms
                         // open write endpoint 1.
                         mEpWriter = MyUsbDevice.OpenEndpointWriter(WriteEndpointID.Ep01);
 
-                        byte[] buf = new byte[4096];
-                        mEpReader.ReadBufferSize = buf.Length;
+                        mEpReader.ReadBufferSize = 4096;
                         mEpReader.DataReceived += (OnRxEndPointData);
                         mEpReader.DataReceivedEnabled = true;
                         USBStart();
@@ -904,7 +903,6 @@ namespace NetworkTechSystems.Forms
                                     string str1, str2, str3, str4, ts;
                                     str1 = "00"; str2 = "00"; str3 = "00"; str4 = "0000";
                                     string sData = data.ToString();
-                                    sData = sData.Trim();
                                     if (sData.Length > 3)
                                        str4 = sData.Substring(sData.Length - 4);
                                     else
@@ -1003,9 +1001,7 @@ namespace NetworkTechSystems.Forms
                                     string CAN_rxDataSTR = null;
                                     for (int CAN_i = 0; CAN_i < CAN_DLC; CAN_i++)
                                     {
-                                        string th = null;
-                                        int int_Data = Convert.ToInt32(buf[CAN_Data1 + CAN_i]);
-                                        th = int_Data.ToString("X");       //Hex !!    
+                                        string th = buf[CAN_Data1 + CAN_i].ToString("X");       //Hex !!    
                                         if (th.Length < 2) //fill data
                                         {
                                             th = "0" + th;
@@ -1073,7 +1069,6 @@ namespace NetworkTechSystems.Forms
                                 string str1, str2, str3, str4, ts;
                                 str1 = "00"; str2 = "00"; str3 = "00"; str4 = "0000";
                                 string sData = data.ToString();
-                                sData = sData.Trim();
                                 if (sData.Length > 3)
                                     str4 = sData.Substring(sData.Length - 4);
                                 else
@@ -1144,9 +1139,7 @@ namespace NetworkTechSystems.Forms
                                 {
                                     for (int LIN_i = 0; LIN_i < Linfinal_DLC; LIN_i++)
                                     {
-                                        string th = null;
-                                        int int_Data = Convert.ToInt32(buf[56 + LIN_i]);
-                                        th = int_Data.ToString("X");       //Hex !!    
+                                        string th = buf[56 + LIN_i].ToString("X");       //Hex !!    
                                         if (th.Length < 2) //fill data
                                         {
                                             th = "0" + th;
