@@ -113,10 +113,10 @@ namespace NetworkTechSystems.Tests
             {
                 fLINMonitor flin = board.Monitor<fLINMonitor>("flin", board.Main.lINMonitorToolStripMenuItem);
                 Assert.Equal(board.Cell(On, Red), board.Led("pBlin"));
-                board.Send(Board.LinReport(37250001, 0x25, 0x11, 0x22, 0x33, 0x44), Board.LinReport(20000, 0x01, 0x3c));
+                board.Send(Board.LinReport(37250001, 0x25, 0x0a, 0x22, 0xb3, 0x44), Board.LinReport(20000, 0x01, 0x3c));
 
                 string[][] rows = Board.Rows(flin, 2);
-                Assert.Equal(new[] { "1", "01:02:05.0001", "CH#A", "37", "4", "11 22 33 44" }, rows[0]);
+                Assert.Equal(new[] { "1", "01:02:05.0001", "CH#A", "37", "4", "0A 22 B3 44" }, rows[0]);
                 Assert.Equal(new[] { "2", "00:00:02.0000", "CH#A", "60", "8", "-- -- -- -- -- -- -- --" }, rows[1]);
             });
         }
